@@ -592,7 +592,7 @@ namespace VALRINIA.BlockTower
                     // Reversing also flips currentSway, which Slide reuses as its left/right flag.
                     currentSway = currentSway == leftSway ? rightSway : leftSway;
 
-                    if (ExitSpeed > 0)
+                    if (ExitSpeed > 0 && currentSlideSpeed == ExitSpeed)
                     {
                         currentSlideSpeed = cacheSlideSpeed;
                     }

@@ -37,8 +37,17 @@ namespace Tests
             Assert.Equal(Play.Crane.lowestBlock, first.transform);
             Assert.Equal(Play.Game.Ground, first.previousBlock);
 
-            Play.Drop();
+            while (!Play.BlockHangs())
+                Play.Frames(1);
+            Transform second = Play.Crane.BlockSlot.GetComponentInChildren<Block>().transform;
+            PlayerLoop.RunFrame(Play.FrameTime, true);
+            float releaseX = second.position.x;
+            while (Play.Crane.blockFalling)
+                Play.Frames(1);
+            Assert.True(Mathf.Abs(second.position.x - releaseX) > 0.01f);     // Carried by the crane's momentum
+            Play.Seconds(1);
             Assert.Equal(first.transform, Top.previousBlock);
+            Assert.Equal(second, Top.transform);
             Assert.Equal(2, Play.Crane.totalHeight);
             Assert.Equal(2, Play.Game.currentScore);
         }
@@ -144,7 +153,13 @@ namespace Tests
             Stack(2);
             Vector3 cameraRest = CameraShake.instance.transform.position;
 
-            Play.Drop(3);
+            Play.Frames(60);
+            Play.Crane.BlockSlot.position += Vector3.right * 3;
+            PlayerLoop.RunFrame(Play.FrameTime, true);
+            int frames = 0;
+            for (; Play.Game.gameActive; frames++)
+                Play.Frames(1);
+            Assert.True(frames < Play.Crane.BlockLifetime * 30);    // On reaching the ground, not at the end of its lifetime
             Assert.Contains("[sound] Bad", Play.Output.ToString());
             Assert.False(Play.Game.gameActive);
             Assert.NotEqual(cameraRest, CameraShake.instance.transform.position);

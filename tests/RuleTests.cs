@@ -43,10 +43,10 @@ namespace Tests
             Play.Drop(0.7f);
             Assert.Equal(4, Play.Crane.totalHeight);
 
-            Play.Drop(-1.1f);                                       // 55%: 5 over the maximum
+            Play.Drop(-1.6f);                                       // 80%: 30 over the maximum
             Play.Frames(2);
-            Assert.Equal(2, Play.Crane.totalHeight);
-            Assert.Equal(2, Play.Game.currentScore);
+            Assert.Equal(1, Play.Crane.totalHeight);
+            Assert.Equal(1, Play.Game.currentScore);
 
             Play.Load();
             Play.Straight();
@@ -56,6 +56,26 @@ namespace Tests
             Assert.Equal(Play.Game.Ground, Play.Crane.highestBlock);
             Assert.Equal(0, Play.Crane.totalHeight);
             Assert.Null(Play.Crane.lowestBlock);
+        }
+
+        [Fact]
+        public void ABlockThatHitsALowerBlockEndsTheRound()
+        {
+            Play.Load();
+            Play.Straight();
+            Play.Drop();
+            Play.Drop(0.9f);
+            while (!Play.BlockHangs())
+                Play.Frames(1);
+            Transform block = Play.Crane.BlockSlot.GetComponentInChildren<Block>().transform;
+            block.position = new Vector3(-1.5f, block.position.y, 0);  // Misses the top block, meets the one below
+            PlayerLoop.RunFrame(Play.FrameTime, true);
+            while (Play.Game.gameActive)
+                Play.Frames(1);
+
+            Assert.True(block.position.y > Play.Game.Ground.position.y + 1);    // Ended there, not on the ground
+            Assert.Equal(2, Play.Crane.totalHeight);
+            Assert.Contains("[sound] Bad", Play.Output.ToString());
         }
 
         [Fact]

@@ -81,8 +81,8 @@ namespace UnityEngine
 
             if (obj is GameObject gameObject)
             {
-                gameObject.transform.SetParent(null);
                 gameObject.DestroyTree();
+                gameObject.transform.SetParent(null);
             }
             else if (obj is Component component)
             {
@@ -108,8 +108,6 @@ namespace UnityEngine
             transform = (Transform)AddComponentSilently(typeof(Transform));
             PlayerLoop.Register(this);
         }
-
-        public GameObject gameObject => this;
 
         internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -295,11 +293,7 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
 

@@ -36,9 +36,7 @@ namespace Tests
             Assert.Equal(Play.Crane.lowestBlock, first.transform);
             Assert.Equal(Play.Game.Ground, first.previousBlock);
 
-            while (!Play.BlockHangs())
-                Play.Frames(1);
-            Transform second = Play.Crane.BlockSlot.GetComponentInChildren<Block>().transform;
+            Transform second = Play.WaitForBlock().transform;
             PlayerLoop.RunFrame(Play.FrameTime, true);
             float releaseX = second.position.x;
             while (Play.Crane.blockFalling)
@@ -141,7 +139,7 @@ namespace Tests
 
             Play.Game.gameActive = true;                            // As a continue would
             Play.Seconds(2);
-            Assert.Equal(0, Play.Crane.BlockSlot.GetComponentInChildren<Block>().indexID);  // The last dropped kind, not gold
+            Assert.Equal(0, Play.HangingBlock.indexID);  // The last dropped kind, not gold
         }
 
         [Fact]
@@ -262,9 +260,7 @@ namespace Tests
 
             Stack(5);
             Assert.Equal(0, Top.indexID);
-            while (!Play.BlockHangs())
-                Play.Frames(1);
-            Assert.Equal(1, Play.Crane.BlockSlot.GetComponentInChildren<Block>().indexID);
+            Assert.Equal(1, Play.WaitForBlock().indexID);
         }
 
         [Fact]
@@ -280,15 +276,14 @@ namespace Tests
             Play.Seconds(0.1f);
             Transform particle = Enumerable.Range(0, Play.Crane.BlockSlot.childCount).Select(Play.Crane.BlockSlot.GetChild)
                 .Single(child => child.GetComponent<ParticleSystem>() != null);
-            Assert.Contains(Play.Crane.BlockSlot.GetComponentInChildren<Block>().transform, prespawned);
+            Assert.Contains(Play.HangingBlock.transform, prespawned);
 
             Play.Seconds(0.5f);
             Assert.Equal(pool, particle.parent);
             Assert.False(particle.gameObject.activeSelf);
 
             Play.Drop();
-            while (!Play.BlockHangs())
-                Play.Frames(1);
+            Play.WaitForBlock();
             Assert.Equal(Play.Crane.BlockSlot, particle.parent);    // Reused
             Assert.True(particle.gameObject.activeSelf);
         }

@@ -51,8 +51,7 @@ namespace Tests
         /// <summary>Waits until a block hangs under the crane, puts it offsetX beside the top block, taps, and waits for the drop to end.</summary>
         public static void Drop(float offsetX = 0)
         {
-            for (int i = 0; i < 600 && !BlockHangs(); i++)
-                PlayerLoop.RunFrame(FrameTime);
+            WaitForBlock();
             Vector3 slot = Crane.BlockSlot.position;
             Crane.BlockSlot.position = new Vector3(Crane.highestBlock.position.x + offsetX, slot.y, slot.z);
             PlayerLoop.RunFrame(FrameTime, true);
@@ -61,6 +60,16 @@ namespace Tests
             Frames(2);
         }
 
-        public static bool BlockHangs() => Crane.BlockSlot.GetComponentInChildren<Block>() != null && !Crane.blockFalling;
+        public static Block HangingBlock => Crane.blockFalling ? null : Crane.BlockSlot.GetComponentInChildren<Block>();
+
+        public static bool BlockHangs() => HangingBlock != null;
+
+        /// <summary>Runs frames until a block hangs under the crane, and returns it.</summary>
+        public static Block WaitForBlock()
+        {
+            for (int i = 0; i < 600 && !BlockHangs(); i++)
+                PlayerLoop.RunFrame(FrameTime);
+            return HangingBlock;
+        }
     }
 }

@@ -65,9 +65,7 @@ namespace Tests
             Play.Straight();
             Play.Drop();
             Play.Drop(0.9f);
-            while (!Play.BlockHangs())
-                Play.Frames(1);
-            Transform block = Play.Crane.BlockSlot.GetComponentInChildren<Block>().transform;
+            Transform block = Play.WaitForBlock().transform;
             block.position = new Vector3(-1.5f, block.position.y, 0);  // Misses the top block, meets the one below
             PlayerLoop.RunFrame(Play.FrameTime, true);
             while (Play.Game.gameActive)

@@ -141,13 +141,23 @@ namespace UnityEngine
                 t.rotation = Quaternion.Euler(body.angularVelocity * deltaTime * Mathf.Rad2Deg) * t.rotation;
             }
 
-            var now = new HashSet<(Collider, Collider)>();
-            for (int i = 0; i < colliders.Count; i++)
+            int count = colliders.Count;
+            var min = new Vector3[count];
+            var max = new Vector3[count];
+            var hasBody = new bool[count];
+            for (int i = 0; i < count; i++)
             {
-                for (int j = i + 1; j < colliders.Count; j++)
+                colliders[i].GetBox(out min[i], out max[i]);
+                hasBody[i] = colliders[i].GetComponent<Rigidbody>() != null;
+            }
+
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < count; i++)
+            {
+                for (int j = i + 1; j < count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (!(a.isTrigger || b.isTrigger) || (a.GetComponent<Rigidbody>() == null && b.GetComponent<Rigidbody>() == null) || !Overlap(a, b))
+                    if (!(a.isTrigger || b.isTrigger) || !(hasBody[i] || hasBody[j]) || !Overlap(min[i], max[i], min[j], max[j]))
                         continue;
 
                     now.Add((a, b));
@@ -160,12 +170,8 @@ namespace UnityEngine
             touching = now;
         }
 
-        private static bool Overlap(Collider a, Collider b)
+        private static bool Overlap(Vector3 minA, Vector3 maxA, Vector3 minB, Vector3 maxB)
         {
-            if (a.destroyed || b.destroyed)
-                return false;
-            a.GetBox(out Vector3 minA, out Vector3 maxA);
-            b.GetBox(out Vector3 minB, out Vector3 maxB);
             for (int i = 0; i < 3; i++)
                 if (Get(minA, i) >= Get(maxB, i) - 1e-4f || Get(minB, i) >= Get(maxA, i) - 1e-4f)
                     return false;

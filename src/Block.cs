@@ -137,8 +137,7 @@ namespace VALRINIA.BlockTower
 
 			Vector3 dropPosition = transform.position;
 
-			// Runs until something sets collidedBlock to topBlock. After a failure, lifetime
-			// expiry keeps calling MisplacedBlock every frame until the despawn a frame later.
+			// Runs until something sets collidedBlock to topBlock, or until a failure ends the drop.
 			while (topBlock != collidedBlock)
 			{
 				currentLifeTime -= Time.deltaTime;
@@ -150,6 +149,7 @@ namespace VALRINIA.BlockTower
 
 					blockCrane.addingHeight = false;
 					gameManager.MisplacedBlock(transform);
+					yield break;
 				}
 
 				dropPosition += (dropSpeed * Vector3.down * Time.deltaTime);
@@ -168,6 +168,7 @@ namespace VALRINIA.BlockTower
 
 						blockCrane.addingHeight = false;
 						gameManager.MisplacedBlock(transform);
+						yield break;
 					}
 				}
 

@@ -146,6 +146,7 @@ namespace VALRINIA.BlockTower
             instance = this;
 
             defaultCraneHeight = transform.position.y;                                  // Get original height
+            endHeight = topHeight = bottomHeight = transform.position;                  // Bobble keeps the crane's x and z
             currentBlockCreationDelay = BlockCreationDelay;                             // Current time for creating new block
 
             // Left and right sways are fixed reference rotations; currentSway is compared against
@@ -867,7 +868,7 @@ namespace VALRINIA.BlockTower
                     Vector3 explosionDirection = block.direction;
 
                     if (explosionDirection == Vector3.zero)
-                        explosionDirection.x = Random.Range(-1, 1);
+                        explosionDirection.x = Random.Range(0, 2) == 0 ? -1 : 1;
 
                     // Add some random explosion impact when block is dropped
                     exBlockRigidbody.AddExplosionForce(

@@ -311,18 +311,14 @@ namespace VALRINIA.BlockTower
         {
             for (int i = 0; i < availableProps.Count; ++i)
             {
-                // Assumes availableProps are in ToHeight order, so expired props always sit at the
-                // front. That is why index 0 is removed and i is stepped back.
+                // Expired props can sit anywhere, as the list is in FromHeight order. i is stepped
+                // back after a removal.
                 if (availableProps[i].ToHeight < currentHeight)
                 {
-                    propOccurences.Remove(availableProps[0].name);
-                    availableProps.RemoveAt(0);
+                    propOccurences.Remove(availableProps[i].name);
+                    availableProps.RemoveAt(i);
 
                     --i;
-                }
-                else
-                {
-                    break;
                 }
             }
 
@@ -475,7 +471,7 @@ namespace VALRINIA.BlockTower
             {
                 // A default rotation means "use the parent's rotation". In that case parent must
                 // not be null.
-                poolManager.Spawn(particle.transform, position, rotation == default(Quaternion) ? parent.rotation : rotation, parent, particle.duration);
+                poolManager.Spawn(particle.transform, position, rotation.Equals(default(Quaternion)) ? parent.rotation : rotation, parent, particle.duration);
             }
         }
 

@@ -61,6 +61,8 @@ namespace VALRINIA.BlockTower
                 objectPool.Add(obj, new System.Collections.Generic.List<Transform>());           // Create a brand new list if dont have any key for that object
             }
 
+            objectPool[obj].RemoveAll(pooled => pooled == null);          // Drop instances destroyed along with a parent
+
             // The loop does not break, so the last inactive instance in the list is reused.
             for (int i = 0; i < objectPool[obj].Count; i++)
             {

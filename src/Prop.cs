@@ -29,7 +29,7 @@ namespace VALRINIA.BlockTower
         public IEnumerator MoveProp(float spawnOffset)
         {
             // Move foward when below under spawn offset
-            while (gameObject.activeSelf && gameObject != null)     // Signal to stop
+            while (this != null && gameObject.activeSelf)     // Signal to stop
             {
                 // Moves along its local forward axis only while below spawnOffset. The loop stops
                 // once the object is deactivated by despawning.

@@ -248,6 +248,24 @@ namespace Tests
 
             Assert.NotEmpty(cloudsAtExpiry);
             Assert.Contains(birdsFirstX, bird => bird.Key.position.y < Play.Game.PropSpawnYOffset && bird.Key.position.x != bird.Value);
+
+            Play.Load();
+            Play.Straight();
+            Play.Frames(1);
+            Play.Game.Props[0].ToHeight = 100;                      // The cloud, unlocked first, now expires last
+            Play.Game.Props[1].ToHeight = 8;
+            var birdsAtExpiry = new List<Transform>();
+
+            for (int height = 1; height <= 18; height++)
+            {
+                Play.Drop();
+                Transform[] birds = Enumerable.Range(0, Play.Game.Background.childCount).Select(Play.Game.Background.GetChild)
+                    .Where(prop => prop.name.StartsWith("Bird")).ToArray();
+                if (height == 8)
+                    birdsAtExpiry.AddRange(birds);
+                else if (height > 8)
+                    Assert.All(birds, bird => Assert.Contains(bird, birdsAtExpiry));     // No bird past its ToHeight
+            }
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J01_SwingRoundDropsBlocksOntoTheGroundAndTheTower()
+        public void SwingRoundDropsBlocksOntoTheGroundAndTheTower()
         {
             Play.Load();
             Play.Frames(1);
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J02_SlideTurnsAtTheBordersSpeedsUpAndSpawnsAtABorder()
+        public void SlideTurnsAtTheBordersSpeedsUpAndSpawnsAtABorder()
         {
             Play.Load(CraneMode.Slide);
             Transform crane = Play.Crane.transform;
@@ -84,7 +84,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J03_LandingsAreGradedPerfectGoodOrPlain()
+        public void LandingsAreGradedPerfectGoodOrPlain()
         {
             Play.Load();
             Play.Straight();
@@ -104,7 +104,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J04_PlacingAddsPointsAndCashToTheSavedCash()
+        public void PlacingAddsPointsAndCashToTheSavedCash()
         {
             PlayerPrefs.DeleteAll();
             PlayerPrefs.SetFloat("Cash", 10);
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J05_ALeaningTowerShedsItsTopBlocksAndEndsTheRound()
+        public void ALeaningTowerShedsItsTopBlocksAndEndsTheRound()
         {
             Play.Load();
             Play.Straight();
@@ -143,7 +143,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J06_AMissEndsTheRoundWithTheResult()
+        public void AMissEndsTheRoundWithTheResult()
         {
             Play.Load();
             Play.Straight();
@@ -169,7 +169,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J07_RestartKeepsTheCash()
+        public void RestartKeepsTheCash()
         {
             Play.Load();
             Play.Straight();
@@ -185,7 +185,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J08_TheWorldScrollsDownAndDropsWhatFallsBelowTheHorizon()
+        public void TheWorldScrollsDownAndDropsWhatFallsBelowTheHorizon()
         {
             Play.Load();
             Play.Straight();
@@ -205,7 +205,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J09_TheSkyChangesColourWithHeight()
+        public void TheSkyChangesColourWithHeight()
         {
             Play.Load();
             Play.Straight();
@@ -219,7 +219,7 @@ namespace Tests
         }
     
         [Fact]
-        public void J10_PropsSpawnInTheirHeightWindowOnTheirSide()
+        public void PropsSpawnInTheirHeightWindowOnTheirSide()
         {
             Play.Load();
             Play.Straight();
@@ -269,7 +269,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_BlockKindsComeInOrderOfHeight()
+        public void BlockKindsComeInOrderOfHeight()
         {
             Play.Load();
             Play.Straight();
@@ -282,7 +282,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_PoolReusesInstancesAndTakesParticlesBackAfterTheirLifetime()
+        public void PoolReusesInstancesAndTakesParticlesBackAfterTheirLifetime()
         {
             Play.Load();
             Play.Straight();
@@ -307,7 +307,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_AMisalignedTowerLeans()
+        public void AMisalignedTowerLeans()
         {
             Play.Load();
             Play.Straight();

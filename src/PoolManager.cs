@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 using UnityEngine;
 
 namespace VALRINIA.BlockTower
@@ -14,7 +16,7 @@ namespace VALRINIA.BlockTower
         /// Keyed by prefab Transform; each list holds every instance made from that prefab, active
         /// or not.
         /// </summary>
-        private System.Collections.Generic.Dictionary<Transform, System.Collections.Generic.List<Transform>> objectPool = new System.Collections.Generic.Dictionary<Transform, System.Collections.Generic.List<Transform>>();       // Key and list of objects
+        private Dictionary<Transform, List<Transform>> objectPool = new Dictionary<Transform, List<Transform>>();       // Key and list of objects
 
         private void Awake()
         {
@@ -22,7 +24,7 @@ namespace VALRINIA.BlockTower
 
             for (int i = 0; i < PrespawnObject.Length; i++)
             {
-                objectPool.Add(PrespawnObject[i], new System.Collections.Generic.List<Transform>());
+                objectPool.Add(PrespawnObject[i], new List<Transform>());
 
                 // Prespawn all the objects that will be use before the game starts
                 for (int j = 0; j < PreSpawnAmount; j++)
@@ -58,7 +60,7 @@ namespace VALRINIA.BlockTower
             // Check if the object key is exist or not
             if (!objectPool.ContainsKey(obj))
             {
-                objectPool.Add(obj, new System.Collections.Generic.List<Transform>());           // Create a brand new list if dont have any key for that object
+                objectPool.Add(obj, new List<Transform>());           // Create a brand new list if dont have any key for that object
             }
 
             objectPool[obj].RemoveAll(pooled => pooled == null);          // Drop instances destroyed along with a parent

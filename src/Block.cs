@@ -39,9 +39,9 @@ namespace VALRINIA.BlockTower
 
 		void Awake()
 		{
-			Mesh meshFilter = GetComponent<MeshFilter>().sharedMesh;
+			Mesh mesh = GetComponent<MeshFilter>().sharedMesh;
 
-			Bounds bounds = meshFilter.bounds;
+			Bounds bounds = mesh.bounds;
 			// Sizes are in world units, so scaled blocks measure correctly. With a Points value of
 			// 0 or less, the block's height is used as its score.
 			meshHeight = bounds.size.y * transform.lossyScale.y;
